@@ -1,0 +1,72 @@
+namespace SQLSeverConsole 
+{
+  using System;
+  using System.Data.SqlClient;
+  using System.Collections;
+  using System.ComponentModel;
+  using System.Windows.Forms;
+
+	/// <summary>
+	/// Fills the ForeignKeyColumn drop-down. It lists the columns of the table named in
+	/// ForeignKeyTable whose type matches the column's Type, sorted by name.
+	/// </summary>
+	public class ColumnFKColumnsListTypeConverter : StringConverter
+	{
+		public ColumnFKColumnsListTypeConverter()
+		{ 
+		}
+
+    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
+    {
+      if (context.Instance is Column)
+      {
+        Column column = (Column)context.Instance;
+        SQLServer sqlServer = column.SQLServer;
+        Database database = column.Database;
+
+        SqlConnection sqlConnection = new SqlConnection("Data Source=" + sqlServer.Name + ";" + 
+          (sqlServer.SSPI ? "Integrated Security=SSPI;" : "User Id=" + sqlServer.Login + ";Password=" + sqlServer.Password) +
+          ";Initial Catalog=" + database.Name + ";");
+        sqlConnection.Open();
+        // The sysobjects subquery is compared with "=". If more than one object has that name, SQL
+        // Server raises an error instead of returning rows.
+        SqlCommand cmd = new SqlCommand("select sc.name from syscolumns sc where sc.id=(select id from sysobjects where name=@foreignKeyTable) and sc.xtype in (select xtype from systypes where name=@columnType) order by sc.name",sqlConnection);
+        // A null is replaced by an empty string, because a parameter added with a null value is
+        // not sent.
+        cmd.Parameters.AddWithValue("@foreignKeyTable", column.ForeignKeyTable == null ? "" : column.ForeignKeyTable);
+        cmd.Parameters.AddWithValue("@columnType", column.Type == null ? "" : column.Type);
+        SqlDataReader dr = cmd.ExecuteReader();
+        ArrayList arrayList = new ArrayList();
+        while(dr.Read())
+        {
+          arrayList.Add(dr["name"].ToString());
+        }
+        if(arrayList.Count > 0)
+        {
+          string[] activeDatabases = new string[arrayList.Count];
+          int counter = 0;
+          foreach(string item in arrayList)
+          {
+            activeDatabases[counter] = item;
+            counter++;
+          }
+          return new StandardValuesCollection(activeDatabases);
+        }
+        else
+        {
+          // With no match the list is empty, unlike the data type converter, which shows a
+          // placeholder.
+          return new StandardValuesCollection(new string[0]);
+        }
+      }
+      else
+      {
+        return new StandardValuesCollection(new string[0]);
+      }
+    }
+    public override bool GetStandardValuesSupported(System.ComponentModel.ITypeDescriptorContext context)
+    {
+      return true;
+    }
+  }
+} 
