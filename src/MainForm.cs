@@ -82,7 +82,7 @@ namespace SQLSeverConsole
 			try
 			{
 				windowsSystemDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.System);
-				windowsSystemDirectoryPath = windowsSystemDirectoryPath.Substring(0, windowsSystemDirectoryPath.LastIndexOf("\\"));
+				windowsSystemDirectoryPath = windowsSystemDirectoryPath.Substring(0, Math.Max(0, windowsSystemDirectoryPath.LastIndexOf("\\")));
 				hasChime = System.IO.File.Exists(windowsSystemDirectoryPath + "\\media\\chimes.wav");
 				hasStart = System.IO.File.Exists(windowsSystemDirectoryPath + "\\media\\start.wav");
 				RegistryKey SQLServerCommanderKey = Registry.CurrentUser.OpenSubKey("SQL Server Commander");
