@@ -1,0 +1,29 @@
+using System.Linq;
+using Xunit;
+
+namespace SQLServerCommander.Tests
+{
+	public class StartTests
+	{
+		[Fact]
+		public void SavedServerIsListedAtStart()
+		{
+			using (Session session = new Session())
+			{
+				Assert.Contains(session.ServerName, Session.Names(session.Tree.Nodes[0]));
+			}
+		}
+
+		[Fact]
+		public void SelectingTheServerListsItsDatabases()
+		{
+			using (Session session = new Session())
+			{
+				session.Select(session.ServerName);
+				Assert.Equal(new[] { "Shop", "master" }, Session.Names(session.Tree.SelectedNode));
+				System.Data.DataTable grid = (System.Data.DataTable)session.Get<System.Windows.Forms.DataGrid>("mainDataGrid1").DataSource;
+				Assert.Equal(new[] { "Shop", "master" }, grid.Rows.Cast<System.Data.DataRow>().Select(r => r["Name"]).ToArray());
+			}
+		}
+	}
+}
