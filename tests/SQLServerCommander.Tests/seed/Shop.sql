@@ -8,10 +8,10 @@ Create Table dbo.[Parent]
 GO
 Create Table dbo.[Child]
 (
-	ChildId int NOT NULL ,
+	RowNo int NOT NULL ,
 	ParentId int NOT NULL REFERENCES Parent(Id) ,
 	Qty int NULL ,
-	CONSTRAINT Child_PK PRIMARY KEY (ChildId)
+	CONSTRAINT Child_PK PRIMARY KEY (RowNo)
 )
 GO
 insert into sysusers (uid, name, sid, islogin, issqlrole) values (5, 'lee', 2, 1, 0), (6, 'maxuser', 3, 1, 0), (16384, 'staff', null, 0, 1);
