@@ -36,6 +36,7 @@ namespace SQLSeverConsole
         {
           this.serverNameTextBox.Text = sqlServer.Name;
           this.SSPICheckBox.Checked = sqlServer.SSPI;
+          this.loginTextBox.Text = sqlServer.Login;
           this.passwordTextBox.Text = sqlServer.Password;
           this.retypePasswordTextBox.Text = sqlServer.Password;
           this.isAdd = false;

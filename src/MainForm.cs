@@ -320,6 +320,7 @@ namespace SQLSeverConsole
 			this.changeObjectOwnerMainMenuItem.Index = 6;
 			this.changeObjectOwnerMainMenuItem.Text = "Change Owner";
 			this.changeObjectOwnerMainMenuItem.Visible = false;
+			this.changeObjectOwnerMainMenuItem.Click += new System.EventHandler(this.changeObjectOwnerContextMenuItem_Click);
 			// 
 			// createTableMainMenuItem
 			// 
@@ -589,12 +590,17 @@ namespace SQLSeverConsole
 				AddEditSQLServerForm addEditSQLServerForm = new AddEditSQLServerForm();
 				addEditSQLServerForm.SQLServer = (SQLServer)mainTreeView.SelectedNode.Tag;
 				addEditSQLServerForm.SQLServersArrayList = SQLSeversArrayList;
+				string oldName = addEditSQLServerForm.SQLServer.Name;
 				addEditSQLServerForm.ShowDialog();
 				mainTreeView.SelectedNode.Text = addEditSQLServerForm.SQLServer.Name;
 				mainTreeView.SelectedNode.Nodes.Clear();
 				addEditSQLServerForm.SQLServer.UILoaded = false;
 				RegistryKey SQLServerCommanderKey = Registry.CurrentUser.OpenSubKey("SQL Server Commander", true);
-				RegistryKey SQLServerNameKey = SQLServerCommanderKey.OpenSubKey(addEditSQLServerForm.SQLServer.Name, true);
+				if (oldName != addEditSQLServerForm.SQLServer.Name)
+				{
+					SQLServerCommanderKey.DeleteSubKeyTree(oldName);
+				}
+				RegistryKey SQLServerNameKey = SQLServerCommanderKey.CreateSubKey(addEditSQLServerForm.SQLServer.Name);
 				SQLServerNameKey.SetValue("SSPI", addEditSQLServerForm.SQLServer.SSPI ? "True" : "False");
 				if (!addEditSQLServerForm.SQLServer.SSPI)
 				{
@@ -1174,6 +1180,7 @@ namespace SQLSeverConsole
 			if (!database.UILoaded)
 			{
 				PlayTheSound(0);
+				mainTreeView.SelectedNode.Nodes.Clear();
 				database.RolesArrayList.Clear();
 				database.RulesArrayList.Clear();
 				database.ScalarFunctionsArrayList.Clear();
@@ -1589,6 +1596,8 @@ namespace SQLSeverConsole
 					Index index = new Index();
 					index.Name = indexReader["name"].ToString();
 					index.Table = table;
+					index.Database = database;
+					index.SQLServer = server;
 					TreeNode indexChildNode = new TreeNode(index.Name);
 					indexChildNode.ImageIndex = 15;
 					indexChildNode.SelectedImageIndex = 15;
@@ -2730,6 +2739,7 @@ namespace SQLSeverConsole
 						RegistryKey SQLServerCommanderKey = Registry.CurrentUser.OpenSubKey("SQL Server Commander", true);
 						SQLServerCommanderKey.DeleteSubKey(s.Name);
 						mainTreeView.SelectedNode.Parent.Nodes.Remove(mainTreeView.SelectedNode);
+						return;
 					}
 				}
 				
@@ -2903,7 +2913,7 @@ namespace SQLSeverConsole
 						SqlConnection conn = new SqlConnection("Data Source=" + s.Name + ";" + (s.SSPI ? "Integrated Security=SSPI;" : "User Id=" + s.Login + ";Password=" + s.Password) + ";Initial Catalog=" + d.Name + ";");
 						conn.Open();
 						SqlCommand deleteUserCommand = new SqlCommand("exec sp_revokedbaccess @name", conn);
-						deleteUserCommand.Parameters.AddWithValue("@name", u.Login);
+						deleteUserCommand.Parameters.AddWithValue("@name", u.Name);
 						deleteUserCommand.ExecuteNonQuery();
 						conn.Close();
 						mainTreeView.SelectedNode.Parent.Nodes.Remove(mainTreeView.SelectedNode);						

@@ -22,6 +22,7 @@ namespace SQLServerCommander.Tests
 		public MainForm Form;
 		readonly string data = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid());
 		readonly bool hadKey = Registry.CurrentUser.OpenSubKey(Key) != null;
+		readonly string[] savedServers = Registry.CurrentUser.CreateSubKey(Key).GetSubKeyNames();
 
 		public Session(bool saveServer = true)
 		{
@@ -94,15 +95,12 @@ namespace SQLServerCommander.Tests
 		{
 			Form.Dispose();
 			Server.Stop();
-			RegistryKey key = Registry.CurrentUser.OpenSubKey(Key, true);
-			if (key != null)
+			RegistryKey key = Registry.CurrentUser.CreateSubKey(Key);
+			foreach (string name in key.GetSubKeyNames().Except(savedServers))
 			{
-				foreach (string name in key.GetSubKeyNames().Where(n => n.StartsWith("127.0.0.1,")))
-				{
-					key.DeleteSubKeyTree(name);
-				}
-				if (!hadKey) Registry.CurrentUser.DeleteSubKeyTree(Key);
+				key.DeleteSubKeyTree(name);
 			}
+			if (!hadKey) Registry.CurrentUser.DeleteSubKeyTree(Key);
 			Directory.Delete(data, true);
 		}
 	}
