@@ -67,6 +67,7 @@ insert into sysobjects (name, type) values ('sysdatabases', 'S'), ('syslogins', 
 
 		public object Scalar(string sql, params object[] values)
 		{
+			current = this;
 			SqliteCommand command = new SqliteCommand(sql, connection);
 			for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@" + i, values[i]);
 			return command.ExecuteScalar();

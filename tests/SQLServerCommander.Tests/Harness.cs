@@ -53,9 +53,9 @@ namespace SQLServerCommander.Tests
 			return (T)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
 		}
 
-		public void Invoke(string method)
+		public void Invoke(string method, params object[] arguments)
 		{
-			typeof(MainForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, null);
+			Dialogs.Call(Form, method, arguments);
 		}
 
 		/// <summary>Selects each node of the path in turn, from under "SQL Servers", as a user
@@ -83,11 +83,11 @@ namespace SQLServerCommander.Tests
 			return node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
 		}
 
-		public object Scalar(string database, string sql)
+		public long Scalar(string database, string sql)
 		{
 			using (Engine engine = new Engine(Server, database))
 			{
-				return engine.Scalar(sql);
+				return Convert.ToInt64(engine.Scalar(sql));
 			}
 		}
 
@@ -141,6 +141,18 @@ namespace SQLServerCommander.Tests
 		public static void Yes(Form form) { form.DialogResult = DialogResult.Yes; }
 		public static void No(Form form) { form.DialogResult = DialogResult.No; }
 		public static void Ok(Form form) { form.Close(); }
+
+		public static object Call(object target, string method, params object[] arguments)
+		{
+			return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, arguments);
+		}
+
+		/// <summary>Runs work once the answering timer has returned, so that the message boxes
+		/// it opens are answered in their turn.</summary>
+		public static void Later(Form form, Action work)
+		{
+			form.BeginInvoke((MethodInvoker)delegate { work(); });
+		}
 
 		public static T Control<T>(Form form, string field)
 		{

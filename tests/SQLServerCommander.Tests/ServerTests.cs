@@ -16,7 +16,7 @@ namespace SQLServerCommander.Tests
 				Dialogs.Control<TextBox>(form, "loginTextBox").Text = login;
 				Dialogs.Control<TextBox>(form, "passwordTextBox").Text = password;
 				Dialogs.Control<TextBox>(form, "retypePasswordTextBox").Text = retype;
-				form.BeginInvoke((MethodInvoker)delegate
+				Dialogs.Later(form, () =>
 				{
 					Dialogs.Control<Button>(form, "saveButton").PerformClick();
 					form.Close();
