@@ -34,6 +34,7 @@ namespace SQLServerCommander.Tests
 				server.SetValue("SSPI", "False");
 				server.SetValue("Login", "tester");
 				server.SetValue("Password", "secret");
+				server.Close();
 			}
 			Start();
 		}
@@ -98,6 +99,8 @@ namespace SQLServerCommander.Tests
 			RegistryKey key = Registry.CurrentUser.CreateSubKey(Key);
 			foreach (string name in key.GetSubKeyNames().Except(savedServers))
 			{
+				// Mono writes a changed key out later; written now, it cannot come back after the delete.
+				key.OpenSubKey(name).Flush();
 				key.DeleteSubKeyTree(name);
 			}
 			if (!hadKey) Registry.CurrentUser.DeleteSubKeyTree(Key);
