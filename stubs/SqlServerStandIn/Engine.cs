@@ -67,10 +67,16 @@ insert into sysobjects (name, type) values ('sysdatabases', 'S'), ('syslogins', 
 
 		public object Scalar(string sql, params object[] values)
 		{
+			return Command(sql, values).ExecuteScalar();
+		}
+
+		/// <summary>A command on this database whose values are the parameters @0, @1 and so on.</summary>
+		SqliteCommand Command(string sql, object[] values)
+		{
 			current = this;
 			SqliteCommand command = new SqliteCommand(sql, connection);
 			for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@" + i, values[i]);
-			return command.ExecuteScalar();
+			return command;
 		}
 
 		/// <summary>Runs one batch: a procedure, a DROP, a CREATE TABLE, or anything else on SQLite.</summary>
@@ -311,9 +317,7 @@ drop table temp.dropped;", id);
 
 		object[] Row(string sql, params object[] values)
 		{
-			SqliteCommand command = new SqliteCommand(sql, connection);
-			for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@" + i, values[i]);
-			using (SqliteDataReader reader = command.ExecuteReader())
+			using (SqliteDataReader reader = Command(sql, values).ExecuteReader())
 			{
 				if (!reader.Read()) return null;
 				object[] row = new object[reader.FieldCount];
