@@ -25,5 +25,18 @@ namespace SQLServerCommander.Tests
 				Assert.Equal(new[] { "Shop", "master" }, grid.Rows.Cast<System.Data.DataRow>().Select(r => r["Name"]).ToArray());
 			}
 		}
+
+		[Fact]
+		public void WrongPasswordShowsTheLoginFailure()
+		{
+			using (Session session = new Session())
+			{
+				Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Session.Key, true).OpenSubKey(session.ServerName, true).SetValue("Password", "wrong");
+				session.Start();
+				var texts = Dialogs.Answer(() => session.Select(session.ServerName), Dialogs.Ok);
+				Assert.StartsWith("Login failed for user 'tester'.", texts[0]);
+				Assert.Empty(Session.Names(session.Tree.SelectedNode));
+			}
+		}
 	}
 }
