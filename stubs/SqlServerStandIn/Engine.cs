@@ -288,7 +288,7 @@ drop table temp.dropped;", id);
 				}
 				if (references.Success)
 				{
-					string referenced = NameParts(references.Groups[1].Value)[NameParts(references.Groups[1].Value).Length - 1];
+					string referenced = LastPart(references.Groups[1].Value);
 					object[] key = Row("select c.id, c.colid from syscolumns c inner join sysobjects o on o.id = c.id where o.name = @0 and o.type = 'U' and c.name = @1", referenced, references.Groups[2].Value.Trim().Trim('[', ']'));
 					if (key == null) throw new StandInException(1767, "Foreign key 'FK_" + table + "_" + column + "' references invalid table '" + referenced + "'.");
 					long foreignKeyId = Convert.ToInt64(Scalar("insert into sysobjects (name, uid, type, parent_obj) values (@0, @1, 'F', @2); select last_insert_rowid()", "FK_" + table + "_" + column, uid ?? 1, id));
@@ -335,6 +335,12 @@ drop table temp.dropped;", id);
 			return parts.ToArray();
 		}
 
+		static string LastPart(string name)
+		{
+			string[] parts = NameParts(name);
+			return parts[parts.Length - 1];
+		}
+
 		/// <summary>Splits at the commas that stand outside parentheses and quotes.</summary>
 		static List<string> SplitTopLevel(string text)
 		{
@@ -361,7 +367,7 @@ drop table temp.dropped;", id);
 		{
 			for (int i = 0; i < values.Length; i++)
 			{
-				if (values[i] is string && sql.Contains("name = @" + i)) values[i] = NameParts((string)values[i])[NameParts((string)values[i]).Length - 1];
+				if (values[i] is string && sql.Contains("name = @" + i)) values[i] = LastPart((string)values[i]);
 			}
 			return current.Scalar(sql, values);
 		}
