@@ -1029,7 +1029,6 @@ namespace SQLSeverConsole
 		{
 			try
 			{
-				ToggleMenuVisibility();
 				if (mainTreeView.SelectedNode != null && mainTreeView.SelectedNode.Tag != null)
 				{
 					if (mainTreeView.SelectedNode.Tag is SQLServer)
@@ -1097,6 +1096,7 @@ namespace SQLSeverConsole
 					ToggleDataGridPictureBoxVisibility(-2);
 				}
 				DrawGrid();
+				ToggleMenuVisibility();
 			}
 			catch (Exception exc)
 			{
@@ -2658,7 +2658,7 @@ namespace SQLSeverConsole
 			object o = mainTreeView.SelectedNode.Tag;
 			Type type = o.GetType();
 			FieldInfo codeField = type.GetField("Code");
-			Clipboard.SetDataObject(codeField.GetValue(o).ToString());
+			Clipboard.SetDataObject(codeField != null ? codeField.GetValue(o).ToString() : mainTextBox.Text);
 		}
 		#endregion
 		private void refreshContextMenuItem_Click(object sender, System.EventArgs e)

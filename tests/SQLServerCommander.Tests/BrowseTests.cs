@@ -134,13 +134,22 @@ namespace SQLServerCommander.Tests
 		}
 
 		[Fact]
-		public void CopyTextPutsTheShownTextOnTheClipboard()
+		public void CopyTextIsOfferedForTheShownTextAndCopiesIt()
 		{
 			using (Session session = new Session())
 			{
+				MenuItem copyText = session.Get<MenuItem>("copyStoredProcedureToClipboardMainMenuItem");
+				session.Select(session.ServerName, "Shop", "User Tables", "dbo.Child");
 				session.Select(session.ServerName, "Shop", "Stored Procedures", "dbo.AllChildren");
-				session.Invoke("CopyStoredProcedureToClipboard");
+				Assert.True(copyText.Visible);
+				copyText.PerformClick();
 				Assert.Equal("CREATE PROCEDURE AllChildren AS SELECT * FROM Child", Clipboard.GetText());
+				session.Select(session.ServerName, "Shop", "User Tables", "dbo.Child");
+				Assert.False(copyText.Visible);
+				session.Select(session.ServerName, "Shop", "User Tables", "dbo.Parent", "Columns", "Label");
+				copyText.PerformClick();
+				Assert.Equal(session.Text.Text, Clipboard.GetText());
+				Assert.True(session.Form.Visible);
 			}
 		}
 	}
