@@ -10,6 +10,8 @@ using System.Reflection;
 using System.Resources;
 using Microsoft.Win32;
 using System.Drawing.Printing;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace SQLSeverConsole
 {
@@ -91,23 +93,24 @@ namespace SQLSeverConsole
 					SQLServer sqlServer = new SQLServer();
 					sqlServer.Name = subKey;
 					RegistryKey subKeyRegistry = SQLServerCommanderKey.OpenSubKey(subKey);
-					sqlServer.SSPI = subKeyRegistry.GetValue("SSPI").ToString() == "True" ? true : false;
+					sqlServer.SSPI = subKeyRegistry.GetValue("SSPI", "").ToString() == "True" ? true : false;
 					if (!sqlServer.SSPI)
 					{
-						sqlServer.Login = subKeyRegistry.GetValue("Login").ToString();
-						sqlServer.Password = subKeyRegistry.GetValue("Password").ToString();
+						sqlServer.Login = subKeyRegistry.GetValue("Login", "").ToString();
+						sqlServer.Password = ReadPassword(subKeyRegistry);
 					}
-					SQLSeversArrayList.Add(sqlServer);
+					// A key without values only holds the named instances (server\instance) saved below it.
+					if (subKeyRegistry.GetValue("SSPI") != null) SQLSeversArrayList.Add(sqlServer);
 					foreach (string subKey2 in subKeyRegistry.GetSubKeyNames())
 					{
 						SQLServer sqlServer2 = new SQLServer();
 						sqlServer2.Name = subKey + "\\" + subKey2;
 						RegistryKey subKeyRegistry2 = subKeyRegistry.OpenSubKey(subKey2);
-						sqlServer2.SSPI = subKeyRegistry2.GetValue("SSPI").ToString() == "True" ? true : false;
+						sqlServer2.SSPI = subKeyRegistry2.GetValue("SSPI", "").ToString() == "True" ? true : false;
 						if (!sqlServer2.SSPI)
 						{
-							sqlServer2.Login = subKeyRegistry2.GetValue("Login").ToString();
-							sqlServer2.Password = subKeyRegistry2.GetValue("Password").ToString();
+							sqlServer2.Login = subKeyRegistry2.GetValue("Login", "").ToString();
+							sqlServer2.Password = ReadPassword(subKeyRegistry2);
 						}
 						SQLSeversArrayList.Add(sqlServer2);
 					}
@@ -556,6 +559,23 @@ namespace SQLSeverConsole
 			return "[" + name.Replace("]", "]]") + "]";
 		}
 
+		/// <summary>The saved password: encrypted for the current Windows user, or plain text as
+		/// saved before passwords were encrypted.</summary>
+		private static string ReadPassword(RegistryKey key)
+		{
+			object password = key.GetValue("Password", "");
+			return password is byte[] ? Encoding.UTF8.GetString(ProtectedData.Unprotect((byte[])password, null, DataProtectionScope.CurrentUser)) : password.ToString();
+		}
+
+		/// <summary>Deletes a saved server's key, or only its values while the named instances of
+		/// that server are saved below it.</summary>
+		private static void DeleteServerKey(RegistryKey SQLServerCommanderKey, string name)
+		{
+			RegistryKey key = SQLServerCommanderKey.OpenSubKey(name, true);
+			if (key.SubKeyCount == 0) SQLServerCommanderKey.DeleteSubKey(name);
+			else foreach (string value in key.GetValueNames()) key.DeleteValue(value);
+		}
+
 		private void AddNewSQLServer()
 		{
 			SQLServer sqlServer = new SQLServer();
@@ -578,7 +598,7 @@ namespace SQLSeverConsole
 				if (!sqlServer.SSPI)
 				{
 					SQLServerNameKey.SetValue("Login", sqlServer.Login);
-					SQLServerNameKey.SetValue("Password", sqlServer.Password);					
+					SQLServerNameKey.SetValue("Password", ProtectedData.Protect(Encoding.UTF8.GetBytes(sqlServer.Password), null, DataProtectionScope.CurrentUser));					
 				}												
 			}
 		}
@@ -598,14 +618,14 @@ namespace SQLSeverConsole
 				RegistryKey SQLServerCommanderKey = Registry.CurrentUser.OpenSubKey("SQL Server Commander", true);
 				if (oldName != addEditSQLServerForm.SQLServer.Name)
 				{
-					SQLServerCommanderKey.DeleteSubKeyTree(oldName);
+					DeleteServerKey(SQLServerCommanderKey, oldName);
 				}
 				RegistryKey SQLServerNameKey = SQLServerCommanderKey.CreateSubKey(addEditSQLServerForm.SQLServer.Name);
 				SQLServerNameKey.SetValue("SSPI", addEditSQLServerForm.SQLServer.SSPI ? "True" : "False");
 				if (!addEditSQLServerForm.SQLServer.SSPI)
 				{
 					SQLServerNameKey.SetValue("Login", addEditSQLServerForm.SQLServer.Login);
-					SQLServerNameKey.SetValue("Password", addEditSQLServerForm.SQLServer.Password);					
+					SQLServerNameKey.SetValue("Password", ProtectedData.Protect(Encoding.UTF8.GetBytes(addEditSQLServerForm.SQLServer.Password), null, DataProtectionScope.CurrentUser));					
 				}
 			}
 		}
@@ -2737,7 +2757,7 @@ namespace SQLSeverConsole
 					{
 						SQLSeversArrayList.Remove(s);
 						RegistryKey SQLServerCommanderKey = Registry.CurrentUser.OpenSubKey("SQL Server Commander", true);
-						SQLServerCommanderKey.DeleteSubKey(s.Name);
+						DeleteServerKey(SQLServerCommanderKey, s.Name);
 						mainTreeView.SelectedNode.Parent.Nodes.Remove(mainTreeView.SelectedNode);
 						return;
 					}

@@ -31,7 +31,9 @@ namespace SQLServerCommander.Tests
 			{
 				Dialogs.Answer(() => session.Invoke("AddNewSQLServer"), Fill(session.ServerName, "tester", "secret", "secret"));
 				Assert.Equal(new[] { session.ServerName }, Session.Names(session.Tree.Nodes[0]));
-				Assert.Equal("tester", Registry.CurrentUser.OpenSubKey(Session.Key).OpenSubKey(session.ServerName).GetValue("Login"));
+				RegistryKey saved = Registry.CurrentUser.OpenSubKey(Session.Key).OpenSubKey(session.ServerName);
+				Assert.Equal("tester", saved.GetValue("Login"));
+				Assert.IsType<byte[]>(saved.GetValue("Password"));
 				session.Start();
 				session.Select(session.ServerName);
 				Assert.Equal(new[] { "Shop", "master" }, Session.Names(session.Tree.SelectedNode));
@@ -70,6 +72,7 @@ namespace SQLServerCommander.Tests
 				RegistryKey key = Registry.CurrentUser.OpenSubKey(Session.Key);
 				Assert.Null(key.OpenSubKey(session.ServerName));
 				Assert.Equal("tester", key.OpenSubKey(newName).GetValue("Login"));
+				Assert.IsType<byte[]>(key.OpenSubKey(newName).GetValue("Password"));
 			}
 		}
 
@@ -82,6 +85,14 @@ namespace SQLServerCommander.Tests
 				Dialogs.Answer(() => session.Invoke("DeleteObject"), Dialogs.Yes);
 				Assert.Empty(Session.Names(session.Tree.Nodes[0]));
 				Assert.Null(Registry.CurrentUser.OpenSubKey(Session.Key).OpenSubKey(session.ServerName));
+				// A named instance saved below the server's key stays when the server is removed.
+				session.Start();
+				Dialogs.Answer(() => session.Invoke("AddNewSQLServer"), Fill(session.ServerName, "tester", "secret", "secret"));
+				Registry.CurrentUser.CreateSubKey(Session.Key).CreateSubKey(session.ServerName + "\\inst").SetValue("SSPI", "True");
+				session.Select(session.ServerName);
+				Dialogs.Answer(() => session.Invoke("DeleteObject"), Dialogs.Yes);
+				session.Start();
+				Assert.Equal(new[] { session.ServerName + "\\inst" }, Session.Names(session.Tree.Nodes[0]));
 			}
 		}
 	}

@@ -11,6 +11,10 @@ namespace SQLServerCommander.Tests
 			using (Session session = new Session())
 			{
 				Assert.Contains(session.ServerName, Session.Names(session.Tree.Nodes[0]));
+				// A named instance saved alone leaves its server's key without values.
+				Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Session.Key).CreateSubKey("localhost\\inst").SetValue("SSPI", "True");
+				session.Start();
+				Assert.Equal(new[] { session.ServerName, "localhost\\inst" }, Session.Names(session.Tree.Nodes[0]).OrderBy(n => n).ToArray());
 			}
 		}
 
