@@ -1972,9 +1972,9 @@ namespace SQLSeverConsole
 				}
 				getColumnsReader.Close();
 
-				SqlCommand viewAsCommand = new SqlCommand("select text from syscomments sc where id = (select id from sysobjects where name=@name)", conn);
+				SqlCommand viewAsCommand = new SqlCommand("select text from syscomments sc where id = (select id from sysobjects where name=@name) order by colid", conn);
 				viewAsCommand.Parameters.AddWithValue("@name", v.Name);
-				v.Code = viewAsCommand.ExecuteScalar().ToString();
+				v.Code = ReadText(viewAsCommand);
 				conn.Close();
 				v.UILoaded = true;
 			}
@@ -2089,6 +2089,20 @@ namespace SQLSeverConsole
 			}
 		}
 
+		/// <summary>An object's source text, which syscomments keeps in rows of up to 4000
+		/// characters.</summary>
+		private static string ReadText(SqlCommand command)
+		{
+			StringBuilder text = new StringBuilder();
+			SqlDataReader reader = command.ExecuteReader();
+			while (reader.Read())
+			{
+				text.Append(reader["text"].ToString());
+			}
+			reader.Close();
+			return text.ToString();
+		}
+
 		private void FillStoredProcedure()
 		{
 			StoredProcedure sp = (StoredProcedure)mainTreeView.SelectedNode.Tag;
@@ -2100,9 +2114,9 @@ namespace SQLSeverConsole
 				SqlConnection conn = null;
 				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
-				SqlCommand getSPCodeCommand = new SqlCommand("select sc.text from sysobjects so inner join syscomments sc on so.id = sc.id where so.name=@name", conn);
+				SqlCommand getSPCodeCommand = new SqlCommand("select sc.text from sysobjects so inner join syscomments sc on so.id = sc.id where so.name=@name order by sc.colid", conn);
 				getSPCodeCommand.Parameters.AddWithValue("@name", sp.Name);
-				sp.Code = getSPCodeCommand.ExecuteScalar().ToString();
+				sp.Code = ReadText(getSPCodeCommand);
 				sp.UILoaded = true;
 				conn.Close();
 			}
@@ -2156,9 +2170,9 @@ namespace SQLSeverConsole
 				SqlConnection conn = null;
 				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
-				SqlCommand getTriggerCommand = new SqlCommand("select text from syscomments where id=object_id(@name)", conn);
+				SqlCommand getTriggerCommand = new SqlCommand("select text from syscomments where id=object_id(@name) order by colid", conn);
 				getTriggerCommand.Parameters.AddWithValue("@name", t.Name);
-				t.Code = getTriggerCommand.ExecuteScalar().ToString();
+				t.Code = ReadText(getTriggerCommand);
 				conn.Close();
 				t.UILoaded = true;
 			}
@@ -2513,9 +2527,9 @@ namespace SQLSeverConsole
 				SqlConnection conn = null;
 				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
-				SqlCommand getRuleCommand = new SqlCommand("select text from syscomments where id=object_id(@name)", conn);
+				SqlCommand getRuleCommand = new SqlCommand("select text from syscomments where id=object_id(@name) order by colid", conn);
 				getRuleCommand.Parameters.AddWithValue("@name", r.Name);
-				r.Code = getRuleCommand.ExecuteScalar().ToString();
+				r.Code = ReadText(getRuleCommand);
 				conn.Close();
 				r.UILoaded = true;
 			}
@@ -2532,9 +2546,9 @@ namespace SQLSeverConsole
 				SqlConnection conn = null;
 				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
-				SqlCommand getFunctionCommand = new SqlCommand("select text from syscomments where id=(select id from sysobjects where name=@name)", conn);
+				SqlCommand getFunctionCommand = new SqlCommand("select text from syscomments where id=(select id from sysobjects where name=@name) order by colid", conn);
 				getFunctionCommand.Parameters.AddWithValue("@name", f.Name);
-				f.Code = getFunctionCommand.ExecuteScalar().ToString();
+				f.Code = ReadText(getFunctionCommand);
 				conn.Close();
 				f.UILoaded = true;
 			}

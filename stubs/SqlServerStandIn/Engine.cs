@@ -15,7 +15,7 @@ namespace SqlServerStandIn
 create table sysobjects (id integer primary key, name nvarchar(128), uid int default 1, type nvarchar(2), crdate datetime default current_timestamp, parent_obj int default 0);
 create table syscolumns (id int, colid smallint, name nvarchar(128), xtype tinyint, length smallint, isnullable int default 1, isidentity int default 0, ident_seed int, ident_incr int, isrowguid int default 0, cdefault int default 0, domain int default 0);
 create table systypes (name nvarchar(128), xtype tinyint, length smallint, domain int default 0);
-create table syscomments (id int, text nvarchar(4000));
+create table syscomments (id int, colid smallint default 1, text nvarchar(4000));
 create table sysusers (uid smallint, name nvarchar(128), sid int, gid smallint default 0, islogin int default 1, issqlrole int default 0, isapprole int default 0, createdate datetime default current_timestamp, updatedate datetime default current_timestamp);
 create table sysmembers (memberuid smallint, groupuid smallint);
 create table sysprotects (id int, uid smallint, action tinyint, protecttype tinyint);

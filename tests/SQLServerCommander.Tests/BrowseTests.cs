@@ -126,7 +126,7 @@ namespace SQLServerCommander.Tests
 			using (Session session = new Session())
 			{
 				TreeNode database = session.Select(session.ServerName, "Shop");
-				session.Scalar("Shop", "insert into sysobjects (name, type) values ('NewProc', 'P'); insert into syscomments values (last_insert_rowid(), 'CREATE PROCEDURE NewProc AS RETURN')");
+				session.Scalar("Shop", "insert into sysobjects (name, type) values ('NewProc', 'P'); insert into syscomments (id, text) values (last_insert_rowid(), 'CREATE PROCEDURE NewProc AS RETURN')");
 				session.Invoke("DoRefresh");
 				Assert.Equal(1, Session.Names(database).Count(n => n == "User Tables"));
 				Assert.Equal(new[] { "dbo.AllChildren", "dbo.ListParents", "dbo.NewProc" }, Session.Names(Session.Child(database, "Stored Procedures")));
