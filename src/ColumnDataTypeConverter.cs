@@ -36,6 +36,8 @@ namespace SQLSeverConsole
         {
           arrayList.Add(dr["name"].ToString());
         }
+        dr.Close();
+        sqlConnection.Close();
         // The reader's rows are copied into a string array, because StandardValuesCollection takes
         // a collection.
         if(arrayList.Count > 0)

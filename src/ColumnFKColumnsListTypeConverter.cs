@@ -28,9 +28,9 @@ namespace SQLSeverConsole
           (sqlServer.SSPI ? "Integrated Security=SSPI;" : "User Id=" + sqlServer.Login + ";Password=" + sqlServer.Password) +
           ";Initial Catalog=" + database.Name + ";");
         sqlConnection.Open();
-        // The sysobjects subquery is compared with "=". If more than one object has that name, SQL
-        // Server raises an error instead of returning rows.
-        SqlCommand cmd = new SqlCommand("select sc.name from syscolumns sc where sc.id=(select id from sysobjects where name=@foreignKeyTable) and sc.xtype in (select xtype from systypes where name=@columnType) order by sc.name",sqlConnection);
+        // object_id finds the table as the REFERENCES clause does, so tables of that name under
+        // other owners are not matched.
+        SqlCommand cmd = new SqlCommand("select sc.name from syscolumns sc where sc.id=object_id(@foreignKeyTable) and sc.xtype in (select xtype from systypes where name=@columnType) order by sc.name",sqlConnection);
         // A null is replaced by an empty string, because a parameter added with a null value is
         // not sent.
         cmd.Parameters.AddWithValue("@foreignKeyTable", column.ForeignKeyTable == null ? "" : column.ForeignKeyTable);
@@ -41,6 +41,8 @@ namespace SQLSeverConsole
         {
           arrayList.Add(dr["name"].ToString());
         }
+        dr.Close();
+        sqlConnection.Close();
         if(arrayList.Count > 0)
         {
           string[] activeDatabases = new string[arrayList.Count];

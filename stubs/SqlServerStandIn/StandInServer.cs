@@ -14,6 +14,8 @@ namespace SqlServerStandIn
 	public class StandInServer
 	{
 		public readonly string DataFolder;
+		/// <summary>How many client connections have been accepted so far.</summary>
+		public int Connections;
 		TcpListener listener;
 
 		public StandInServer(string dataFolder, string seedFolder)
@@ -76,6 +78,7 @@ namespace SqlServerStandIn
 					{
 						TcpClient client = listener.AcceptTcpClient();
 						client.NoDelay = true;
+						Interlocked.Increment(ref Connections);
 						Thread session = new Thread(() => new TdsSession(client.GetStream(), this).Run());
 						session.IsBackground = true;
 						session.Start();

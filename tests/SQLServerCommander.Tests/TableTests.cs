@@ -103,6 +103,14 @@ namespace SQLServerCommander.Tests
 				Assert.Contains("nvarchar", new ColumnDataTypeConverter().GetStandardValues(context).Cast<string>());
 				Assert.Equal(new[] { "<No Table Selected>", "Child", "Parent" }, new ColumnFKTableListTypeConverter().GetStandardValues(context).Cast<string>().ToArray());
 				Assert.Equal(new[] { "Id" }, new ColumnFKColumnsListTypeConverter().GetStandardValues(context).Cast<string>().ToArray());
+				// Each drop-down gives its connection back to the pool, so opening them again connects no more.
+				int connections = session.Server.Connections;
+				for (int i = 0; i < 5; i++)
+				{
+					new ColumnDataTypeConverter().GetStandardValues(context);
+					new ColumnFKColumnsListTypeConverter().GetStandardValues(context);
+				}
+				Assert.Equal(connections, session.Server.Connections);
 			}
 		}
 
