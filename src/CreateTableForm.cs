@@ -431,7 +431,7 @@ namespace SQLSeverConsole
 			bool hasPK = false;
 			StringBuilder sb = new StringBuilder();
 
-			sb.Append("Create Table " + tbl.OwnerName + (tbl.OwnerName.Length > 0 ? "." : "") + "[" + tbl.Name + "]\r\n");
+			sb.Append("Create Table " + tbl.OwnerName + (tbl.OwnerName.Length > 0 ? "." : "") + "[" + tbl.Name.Replace("]", "]]") + "]\r\n");
 			sb.Append("(\r\n");				
 				
 			foreach(Column c in tbl.ColumnsArrayList)
@@ -492,7 +492,7 @@ namespace SQLSeverConsole
 			}
 			if(hasPK)
 			{
-				sb.Append("\tCONSTRAINT " + tbl.Name + "_PK PRIMARY KEY (");
+				sb.Append("\tCONSTRAINT [" + tbl.Name.Replace("]", "]]") + "_PK] PRIMARY KEY (");
 				foreach(Column c in tbl.ColumnsArrayList)
 				{
 					if(c.IsPrimaryKey)

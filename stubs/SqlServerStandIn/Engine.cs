@@ -238,7 +238,7 @@ delete from sysforeignkeys where fkeyid in (select id from dropped) or constid i
 delete from sysindexes where id in (select id from dropped); delete from sysindexkeys where id in (select id from dropped);
 delete from sysprotects where id in (select id from dropped); delete from sysobjects where id in (select id from dropped);
 drop table temp.dropped;", id);
-			if (kind == "table") Scalar("drop table if exists [" + name[name.Length - 1] + "]");
+			if (kind == "table") Scalar("drop table if exists " + SqliteName(name[name.Length - 1]));
 			return new List<Result>();
 		}
 
@@ -260,7 +260,7 @@ drop table temp.dropped;", id);
 				Match pk = Regex.Match(item, @"^\s*(?:constraint\s+(\S+)\s+)?primary\s+key\s*\((.*)\)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 				if (pk.Success)
 				{
-					if (pk.Groups[1].Success) primaryKeyName = pk.Groups[1].Value.Trim('[', ']');
+					if (pk.Groups[1].Success) primaryKeyName = LastPart(pk.Groups[1].Value);
 					foreach (string key in pk.Groups[2].Value.Split(',')) primaryKey.Add(key.Trim().Trim('[', ']'));
 					continue;
 				}
@@ -304,7 +304,7 @@ drop table temp.dropped;", id);
 					Scalar("insert into sysindexkeys select id, 1, colid, @2 from syscolumns where id = @0 and name = @1", id, primaryKey[i], i + 1);
 				definitions.Add("primary key ([" + string.Join("], [", primaryKey.ToArray()) + "])");
 			}
-			Scalar("create table [" + table + "] (" + string.Join(", ", definitions.ToArray()) + ")");
+			Scalar("create table " + SqliteName(table) + " (" + string.Join(", ", definitions.ToArray()) + ")");
 			return new List<Result>();
 		}
 
@@ -333,6 +333,11 @@ drop table temp.dropped;", id);
 			foreach (Match part in Regex.Matches(name.Trim(), @"\[((?:[^\]]|\]\])*)\]|[^.\[\]]+"))
 				parts.Add(part.Groups[1].Success ? part.Groups[1].Value.Replace("]]", "]") : part.Value.Trim());
 			return parts.ToArray();
+		}
+
+		static string SqliteName(string name)
+		{
+			return "\"" + name.Replace("\"", "\"\"") + "\"";
 		}
 
 		static string LastPart(string name)

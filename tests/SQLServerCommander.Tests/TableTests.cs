@@ -29,7 +29,7 @@ namespace SQLServerCommander.Tests
 		{
 			CreateTableForm form = new CreateTableForm();
 			Table table = new Table();
-			table.Name = "T";
+			table.Name = "T]1"; // a closing bracket, which the script must escape
 			table.OwnerName = "dbo";
 			table.ColumnsArrayList.AddRange(columns);
 			form.Table = table;
@@ -57,7 +57,7 @@ namespace SQLServerCommander.Tests
 				c.IdentitySeed = 1;
 				c.IdentityIncrement = 2;
 				Click(form, "showSQLToolBarButton");
-				Assert.Equal("Create Table dbo.[T]\r\n(\r\n\ta decimal(10, 2) NOT NULL ,\r\n\tb nvarchar(5) NULL ,\r\n\tc int DEFAULT 0 IDENTITY (1, 2) NOT FOR REPLICATION NOT NULL REFERENCES P(Id) ,\r\n\tCONSTRAINT T_PK PRIMARY KEY (a)\r\n)\r\n",
+				Assert.Equal("Create Table dbo.[T]]1]\r\n(\r\n\ta decimal(10, 2) NOT NULL ,\r\n\tb nvarchar(5) NULL ,\r\n\tc int DEFAULT 0 IDENTITY (1, 2) NOT FOR REPLICATION NOT NULL REFERENCES P(Id) ,\r\n\tCONSTRAINT [T]]1_PK] PRIMARY KEY (a)\r\n)\r\n",
 					Dialogs.Control<TextBox>(form, "mainTextBox").Text);
 			}
 		}
