@@ -275,10 +275,6 @@ namespace SQLSeverConsole
           }
         }
       }
-      // Name and SSPI are written before the login checks below. They stay changed even when one
-      // of those checks returns early.
-      this.sqlServer.Name = this.serverNameTextBox.Text;
-      this.sqlServer.SSPI = this.SSPICheckBox.Checked;
       // Login and password are checked and stored only for password login. With Windows login the
       // earlier Login and Password values are left as they were.
       if(!this.SSPICheckBox.Checked)
@@ -302,6 +298,10 @@ namespace SQLSeverConsole
         this.sqlServer.Login = this.loginTextBox.Text;
         this.sqlServer.Password = this.passwordTextBox.Text;        
       }
+      // Name and SSPI are written only once the entries pass the checks above, so a refused entry
+      // leaves the server as it was.
+      this.sqlServer.Name = this.serverNameTextBox.Text;
+      this.sqlServer.SSPI = this.SSPICheckBox.Checked;
       this.Close();
     }
   }

@@ -209,6 +209,7 @@ namespace SQLSeverConsole
         scom.Parameters.AddWithValue("@objname", objectName);
         scom.Parameters.AddWithValue("@newowner", newOwnerName);
         scom.ExecuteNonQuery();
+        scon.Close();
 
         this.DialogResult = DialogResult.Yes;
         this.Close();

@@ -648,6 +648,7 @@ namespace SQLSeverConsole
 					numDisplayed = textWidth;				
 				}
 			}
+			g.Dispose();
 			return numDisplayed + charSize;
 		}
 
@@ -2787,6 +2788,7 @@ namespace SQLSeverConsole
 						conn.Open();
 						SqlCommand deleteDbCommand = new SqlCommand("drop database " + QuoteName(d.Name), conn);
 						deleteDbCommand.ExecuteNonQuery();
+						conn.Close();
 						s.DatabasesArrayList.Remove(d);
 						mainTreeView.SelectedNode.Parent.Nodes.Remove(mainTreeView.SelectedNode);						
 					}
@@ -2803,6 +2805,7 @@ namespace SQLSeverConsole
 						conn.Open();
 						SqlCommand deleteTableCommand = new SqlCommand("drop table " + QuoteName(t.OwnerName) + "." + QuoteName(t.Name), conn);
 						deleteTableCommand.ExecuteNonQuery();
+						conn.Close();
 
 						if (t.IsUserTable)
 						{
@@ -2827,6 +2830,7 @@ namespace SQLSeverConsole
 						conn.Open();
 						SqlCommand deleteSPCommand = new SqlCommand("drop procedure " + QuoteName(sp.OwnerName) + "." + QuoteName(sp.Name), conn);
 						deleteSPCommand.ExecuteNonQuery();
+						conn.Close();
 						d.StoredProceduresArrayList.Remove(sp);
 						mainTreeView.SelectedNode.Parent.Nodes.Remove(mainTreeView.SelectedNode);						
 					}
@@ -2843,7 +2847,8 @@ namespace SQLSeverConsole
 						conn.Open();
 						SqlCommand deleteSPCommand = new SqlCommand("drop procedure " + QuoteName(sp.OwnerName) + "." + QuoteName(sp.Name), conn);
 						deleteSPCommand.ExecuteNonQuery();
-						d.StoredProceduresArrayList.Remove(sp);
+						conn.Close();
+						d.ExtendedStoredProceduresArrayList.Remove(sp);
 						mainTreeView.SelectedNode.Parent.Nodes.Remove(mainTreeView.SelectedNode);						
 					}
 				}
@@ -2859,6 +2864,7 @@ namespace SQLSeverConsole
 						conn.Open();
 						SqlCommand deleteViewCommand = new SqlCommand("drop view " + QuoteName(v.OwnerName) + "." + QuoteName(v.Name), conn);
 						deleteViewCommand.ExecuteNonQuery();
+						conn.Close();
 						d.ViewsArrayList.Remove(v);
 						mainTreeView.SelectedNode.Parent.Nodes.Remove(mainTreeView.SelectedNode);						
 					}
@@ -2875,6 +2881,7 @@ namespace SQLSeverConsole
 						conn.Open();
 						SqlCommand deleteIndexCommand = new SqlCommand("drop index " + QuoteName(i.Table.Name) + "." + QuoteName(i.Name), conn);
 						deleteIndexCommand.ExecuteNonQuery();
+						conn.Close();
 						i.Table.IndexesArrayList.Remove(i);
 						mainTreeView.SelectedNode.Parent.Nodes.Remove(mainTreeView.SelectedNode);						
 					}
