@@ -127,14 +127,14 @@ namespace SQLSeverConsole
         this.databaseRolesAndUsersComboBox.Items.Add(user);
       }
 
-      FieldInfo nameFieldInfo = t.GetField("OwnerName");
-      string name = (string)nameFieldInfo.GetValue(this.DatabaseObject);
+      FieldInfo ownerNameFieldInfo = t.GetField("OwnerName");
+      string ownerName = (string)ownerNameFieldInfo.GetValue(this.DatabaseObject);
       bool foundOwner = false;
       object ownerObject = null;
 
       foreach(Role role in database.RolesArrayList)
       {
-        if (role.Name == name)
+        if (role.Name == ownerName)
         {
           ownerObject = role;
           foundOwner = true;
@@ -145,7 +145,7 @@ namespace SQLSeverConsole
       {
         foreach(User user in database.UsersArrayList)
         {
-          if(user.Name == name)
+          if(user.Name == ownerName)
           {
             ownerObject = user;
             foundOwner = true;
@@ -171,16 +171,16 @@ namespace SQLSeverConsole
       if(this.databaseRolesAndUsersComboBox.SelectedItem != null)
       {
         Type t = this.DatabaseObject.GetType();
-        FieldInfo fi = t.GetField("Name");
-        string objectName = (string)fi.GetValue(this.DatabaseObject);
+        FieldInfo nameFieldInfo = t.GetField("Name");
+        string objectName = (string)nameFieldInfo.GetValue(this.DatabaseObject);
 
-        FieldInfo nameFieldInfo = t.GetField("OwnerName");
-        string ownerName = (string)nameFieldInfo.GetValue(this.DatabaseObject);
+        FieldInfo ownerNameFieldInfo = t.GetField("OwnerName");
+        string ownerName = (string)ownerNameFieldInfo.GetValue(this.DatabaseObject);
         
-        object databaseObject = this.databaseRolesAndUsersComboBox.SelectedItem;
-        Type objectType = databaseObject.GetType();
-        FieldInfo nameFieldInfo2 = objectType.GetField("Name");
-        string newOwnerName = (string)nameFieldInfo2.GetValue(databaseObject);
+        object newOwner = this.databaseRolesAndUsersComboBox.SelectedItem;
+        Type newOwnerType = newOwner.GetType();
+        FieldInfo newOwnerNameFieldInfo = newOwnerType.GetField("Name");
+        string newOwnerName = (string)newOwnerNameFieldInfo.GetValue(newOwner);
         
         // Choosing the current owner is rejected rather than sent to the server.
         if(ownerName == newOwnerName)
@@ -192,8 +192,8 @@ namespace SQLSeverConsole
         
         // The connection uses the selected role or user's own Database field, so that item must
         // expose a public Database field too.
-        FieldInfo databaseFieldInfo = objectType.GetField("Database");
-        Database database = (Database)databaseFieldInfo.GetValue(databaseObject);
+        FieldInfo databaseFieldInfo = newOwnerType.GetField("Database");
+        Database database = (Database)databaseFieldInfo.GetValue(newOwner);
 
         SQLServer sqlServer = database.SQLServer;
         // Windows login uses Integrated Security. Otherwise the stored login and password go into

@@ -42,14 +42,14 @@ namespace SQLSeverConsole
         // a collection.
         if(arrayList.Count > 0)
         {
-          string[] activeDatabases = new string[arrayList.Count];
+          string[] typeNames = new string[arrayList.Count];
           int counter = 0;
           foreach(string item in arrayList)
           {
-            activeDatabases[counter] = item;
+            typeNames[counter] = item;
             counter++;
           }
-          return new StandardValuesCollection(activeDatabases);
+          return new StandardValuesCollection(typeNames);
         }
         else
         {

@@ -45,14 +45,14 @@ namespace SQLSeverConsole
         sqlConnection.Close();
         if(arrayList.Count > 0)
         {
-          string[] activeDatabases = new string[arrayList.Count];
+          string[] columnNames = new string[arrayList.Count];
           int counter = 0;
           foreach(string item in arrayList)
           {
-            activeDatabases[counter] = item;
+            columnNames[counter] = item;
             counter++;
           }
-          return new StandardValuesCollection(activeDatabases);
+          return new StandardValuesCollection(columnNames);
         }
         else
         {

@@ -1559,16 +1559,16 @@ namespace SQLSeverConsole
 				}
 				getColumnsReader.Close();
 
-				SqlCommand makeTableAvailableCommand = new SqlCommand("exec sp_MSTableKeys @name", conn);
-				makeTableAvailableCommand.Parameters.AddWithValue("@name", table.OwnerName + "." + table.Name);
-				SqlDataReader makeTableAvailableReader = makeTableAvailableCommand.ExecuteReader();
-				while (makeTableAvailableReader.Read())
+				SqlCommand getTableKeysCommand = new SqlCommand("exec sp_MSTableKeys @name", conn);
+				getTableKeysCommand.Parameters.AddWithValue("@name", table.OwnerName + "." + table.Name);
+				SqlDataReader getTableKeysReader = getTableKeysCommand.ExecuteReader();
+				while (getTableKeysReader.Read())
 				{
-					if ((byte)makeTableAvailableReader["cType"] == 1)
+					if ((byte)getTableKeysReader["cType"] == 1)
 					{
-						for (int j = 1; j <= (int)makeTableAvailableReader["cColCount"]; j++)
+						for (int j = 1; j <= (int)getTableKeysReader["cColCount"]; j++)
 						{
-							string primaryKeyColumnName = makeTableAvailableReader["cKeyCol" + j.ToString()].ToString();
+							string primaryKeyColumnName = getTableKeysReader["cKeyCol" + j.ToString()].ToString();
 							foreach (Column c in table.ColumnsArrayList)
 							{
 								if (c.Name == primaryKeyColumnName)
@@ -1579,7 +1579,7 @@ namespace SQLSeverConsole
 						}
 					}
 				}
-				makeTableAvailableReader.Close();
+				getTableKeysReader.Close();
 
 				table.ColumnsArrayList.Sort();
 				TreeNode columnRootNode = new TreeNode();
@@ -1964,12 +1964,12 @@ namespace SQLSeverConsole
 					c.Database = database;
 					c.SQLServer = server;
 					v.ColumnsArrayList.Add(c);
-					TreeNode className = new TreeNode();
-					className.Text = c.Name;
-					className.Tag = c;
-					className.ImageIndex = 13;
-					className.SelectedImageIndex = 13;
-					mainTreeView.SelectedNode.Nodes.Add(className);
+					TreeNode columnChildNode = new TreeNode();
+					columnChildNode.Text = c.Name;
+					columnChildNode.Tag = c;
+					columnChildNode.ImageIndex = 13;
+					columnChildNode.SelectedImageIndex = 13;
+					mainTreeView.SelectedNode.Nodes.Add(columnChildNode);
 				}
 				getColumnsReader.Close();
 
