@@ -38,7 +38,7 @@ namespace SQLSeverConsole
 		private string windowsSystemDirectoryPath;
 		private bool hasChime;
 		private bool hasStart;
-		private ArrayList SQLSeversArrayList = new ArrayList();
+		private ArrayList SQLServersArrayList = new ArrayList();
 		private int lastNumGridsToDisplay;
 		private System.Windows.Forms.ContextMenu mainContextMenu;
 		private System.Windows.Forms.MenuItem addNewSQLServerContextMenuItem;
@@ -100,7 +100,7 @@ namespace SQLSeverConsole
 						sqlServer.Password = ReadPassword(subKeyRegistry);
 					}
 					// A key without values only holds the named instances (server\instance) saved below it.
-					if (subKeyRegistry.GetValue("SSPI") != null) SQLSeversArrayList.Add(sqlServer);
+					if (subKeyRegistry.GetValue("SSPI") != null) SQLServersArrayList.Add(sqlServer);
 					foreach (string subKey2 in subKeyRegistry.GetSubKeyNames())
 					{
 						SQLServer sqlServer2 = new SQLServer();
@@ -112,10 +112,10 @@ namespace SQLSeverConsole
 							sqlServer2.Login = subKeyRegistry2.GetValue("Login", "").ToString();
 							sqlServer2.Password = ReadPassword(subKeyRegistry2);
 						}
-						SQLSeversArrayList.Add(sqlServer2);
+						SQLServersArrayList.Add(sqlServer2);
 					}
 				}
-				foreach (SQLServer sqlServer in SQLSeversArrayList)
+				foreach (SQLServer sqlServer in SQLServersArrayList)
 				{
 					TreeNode node = new TreeNode(sqlServer.Name);
 					node.ImageIndex = 1;
@@ -581,11 +581,11 @@ namespace SQLSeverConsole
 			SQLServer sqlServer = new SQLServer();
 			AddEditSQLServerForm addEditSQLServerForm = new AddEditSQLServerForm();
 			addEditSQLServerForm.SQLServer = sqlServer;
-			addEditSQLServerForm.SQLServersArrayList = SQLSeversArrayList;
+			addEditSQLServerForm.SQLServersArrayList = SQLServersArrayList;
 			addEditSQLServerForm.ShowDialog();
 			if (sqlServer.Name != null && sqlServer.Name.Length > 0)
 			{
-				SQLSeversArrayList.Add(sqlServer);
+				SQLServersArrayList.Add(sqlServer);
 				TreeNode node = new TreeNode();
 				node.Text = sqlServer.Name;
 				node.Tag = sqlServer;
@@ -609,7 +609,7 @@ namespace SQLSeverConsole
 			{
 				AddEditSQLServerForm addEditSQLServerForm = new AddEditSQLServerForm();
 				addEditSQLServerForm.SQLServer = (SQLServer)mainTreeView.SelectedNode.Tag;
-				addEditSQLServerForm.SQLServersArrayList = SQLSeversArrayList;
+				addEditSQLServerForm.SQLServersArrayList = SQLServersArrayList;
 				string oldName = addEditSQLServerForm.SQLServer.Name;
 				addEditSQLServerForm.ShowDialog();
 				mainTreeView.SelectedNode.Text = addEditSQLServerForm.SQLServer.Name;
@@ -2770,7 +2770,7 @@ namespace SQLSeverConsole
 					SQLServer s = (SQLServer)mainTreeView.SelectedNode.Tag;
 					if (MessageBox.Show("Are you sure you want to delete SQL Server " + s.Name + "?", "SQL Server Commander", MessageBoxButtons.YesNo) == DialogResult.Yes)
 					{
-						SQLSeversArrayList.Remove(s);
+						SQLServersArrayList.Remove(s);
 						RegistryKey SQLServerCommanderKey = Registry.CurrentUser.OpenSubKey("SQL Server Commander", true);
 						DeleteServerKey(SQLServerCommanderKey, s.Name);
 						mainTreeView.SelectedNode.Parent.Nodes.Remove(mainTreeView.SelectedNode);
