@@ -968,7 +968,7 @@ namespace SQLSeverConsole
 		}
 		}
 
-		private void ToggleDataGridPictureBoxVisibility(int numGridsToDisplay)
+		private void ToggleDataGridTextBoxVisibility(int numGridsToDisplay)
 		{
 			if (numGridsToDisplay == -1)
 			{
@@ -1055,66 +1055,66 @@ namespace SQLSeverConsole
 					if (mainTreeView.SelectedNode.Tag is SQLServer)
 					{
 						FillSQLServer();
-						ToggleDataGridPictureBoxVisibility(1);
+						ToggleDataGridTextBoxVisibility(1);
 					}
 					if (mainTreeView.SelectedNode.Tag is Database)
 					{
 						FillDatabase();
-						ToggleDataGridPictureBoxVisibility(4);
+						ToggleDataGridTextBoxVisibility(4);
 					}
 					if (mainTreeView.SelectedNode.Tag is Table)
 					{
 						FillTable();
-						ToggleDataGridPictureBoxVisibility(3);
+						ToggleDataGridTextBoxVisibility(3);
 					}
 					if (mainTreeView.SelectedNode.Tag is StoredProcedure)
 					{
 						FillStoredProcedure();
-						ToggleDataGridPictureBoxVisibility(0);
+						ToggleDataGridTextBoxVisibility(0);
 					}
 					if (mainTreeView.SelectedNode.Tag is View)
 					{
 						FillView();
-						ToggleDataGridPictureBoxVisibility(0);
+						ToggleDataGridTextBoxVisibility(0);
 					}
 					if (mainTreeView.SelectedNode.Tag is Column)
 					{
 						FillColumn();
-						ToggleDataGridPictureBoxVisibility(0);
+						ToggleDataGridTextBoxVisibility(0);
 					}
 					if (mainTreeView.SelectedNode.Tag is Role)
 					{
 						FillRole();
-						ToggleDataGridPictureBoxVisibility(0);
+						ToggleDataGridTextBoxVisibility(0);
 					}
 					if (mainTreeView.SelectedNode.Tag is Trigger)
 					{
 						FillTrigger();
-						ToggleDataGridPictureBoxVisibility(0);
+						ToggleDataGridTextBoxVisibility(0);
 					}
 					if (mainTreeView.SelectedNode.Tag is User)
 					{
 						FillUser();
-						ToggleDataGridPictureBoxVisibility(0);
+						ToggleDataGridTextBoxVisibility(0);
 					}
 					if (mainTreeView.SelectedNode.Tag is Rule)
 					{
 						FillRule();
-						ToggleDataGridPictureBoxVisibility(0);
+						ToggleDataGridTextBoxVisibility(0);
 					}
 					if (mainTreeView.SelectedNode.Tag is Function)
 					{
 						FillFunction();
-						ToggleDataGridPictureBoxVisibility(0);
+						ToggleDataGridTextBoxVisibility(0);
 					}
 					if (mainTreeView.SelectedNode.Tag is Permission)
 					{
-						ToggleDataGridPictureBoxVisibility(0);
+						ToggleDataGridTextBoxVisibility(0);
 					}
 				}
 				else
 				{
-					ToggleDataGridPictureBoxVisibility(-2);
+					ToggleDataGridTextBoxVisibility(-2);
 				}
 				DrawGrid();
 				ToggleMenuVisibility();
@@ -2750,7 +2750,7 @@ namespace SQLSeverConsole
 
 		private void mainPanel_Resize(object sender, System.EventArgs e)
 		{
-			ToggleDataGridPictureBoxVisibility(-1);
+			ToggleDataGridTextBoxVisibility(-1);
 			Fill();
 		}
 
