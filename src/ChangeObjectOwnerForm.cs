@@ -25,7 +25,7 @@ namespace SQLSeverConsole
     private System.ComponentModel.Container components = null;
 		private System.Windows.Forms.ComboBox databaseRolesAndUsersComboBox;
 		private System.Windows.Forms.Label label1;
-		private System.Windows.Forms.Button button1;
+		private System.Windows.Forms.Button changeOwnerButton;
 
     #endregion
 
@@ -59,7 +59,7 @@ namespace SQLSeverConsole
       System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(ChangeObjectOwnerForm));
       this.databaseRolesAndUsersComboBox = new System.Windows.Forms.ComboBox();
       this.label1 = new System.Windows.Forms.Label();
-      this.button1 = new System.Windows.Forms.Button();
+      this.changeOwnerButton = new System.Windows.Forms.Button();
       this.SuspendLayout();
       // 
       // databaseRolesAndUsersComboBox
@@ -78,20 +78,20 @@ namespace SQLSeverConsole
       this.label1.TabIndex = 1;
       this.label1.Text = "Roles && Users:";
       // 
-      // button1
+      // changeOwnerButton
       // 
-      this.button1.Location = new System.Drawing.Point(116, 40);
-      this.button1.Name = "button1";
-      this.button1.Size = new System.Drawing.Size(112, 23);
-      this.button1.TabIndex = 2;
-      this.button1.Text = "Change Owner";
-      this.button1.Click += new System.EventHandler(this.button1_Click);
+      this.changeOwnerButton.Location = new System.Drawing.Point(116, 40);
+      this.changeOwnerButton.Name = "changeOwnerButton";
+      this.changeOwnerButton.Size = new System.Drawing.Size(112, 23);
+      this.changeOwnerButton.TabIndex = 2;
+      this.changeOwnerButton.Text = "Change Owner";
+      this.changeOwnerButton.Click += new System.EventHandler(this.changeOwnerButton_Click);
       // 
       // ChangeObjectOwnerForm
       // 
       this.AutoScaleBaseSize = new System.Drawing.Size(5, 14);
       this.ClientSize = new System.Drawing.Size(344, 69);
-      this.Controls.Add(this.button1);
+      this.Controls.Add(this.changeOwnerButton);
       this.Controls.Add(this.databaseRolesAndUsersComboBox);
       this.Controls.Add(this.label1);
       this.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
@@ -166,7 +166,7 @@ namespace SQLSeverConsole
     /// DialogResult None keeps the dialog open after a rejected choice. Yes tells the caller that
     /// the owner changed.
     /// </summary>
-    private void button1_Click(object sender, System.EventArgs e)
+    private void changeOwnerButton_Click(object sender, System.EventArgs e)
     {
       if(this.databaseRolesAndUsersComboBox.SelectedItem != null)
       {

@@ -52,7 +52,7 @@ namespace SQLSeverConsole
 		private System.Windows.Forms.MenuItem copyStoredProcedureToClipboardContextMenuItem;
 		private System.Windows.Forms.MenuItem refreshMainMenuItem;
 		private System.Windows.Forms.MenuItem refreshContextMenuItem;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem helpMainMenuItem;
 		private System.Windows.Forms.MenuItem aboutMainMenuItem;
 		private System.Windows.Forms.MenuItem deleteMainMenuItem;
 		private System.Windows.Forms.MenuItem deleteContextMenuItem;
@@ -168,7 +168,7 @@ namespace SQLSeverConsole
 			this.changeObjectOwnerMainMenuItem = new System.Windows.Forms.MenuItem();
 			this.createTableMainMenuItem = new System.Windows.Forms.MenuItem();
 			this.editTableMainMenuItem = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.helpMainMenuItem = new System.Windows.Forms.MenuItem();
 			this.aboutMainMenuItem = new System.Windows.Forms.MenuItem();
 			this.toolBar1 = new System.Windows.Forms.ToolBar();
 			this.addSQLServerButton = new System.Windows.Forms.ToolBarButton();
@@ -264,7 +264,7 @@ namespace SQLSeverConsole
 			// 
 			this.mainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					 this.fileMainMenuItem,
-																					 this.menuItem1});
+																					 this.helpMainMenuItem});
 			// 
 			// fileMainMenuItem
 			// 
@@ -337,12 +337,12 @@ namespace SQLSeverConsole
 			this.editTableMainMenuItem.Text = "Edit Table";
 			this.editTableMainMenuItem.Click += new System.EventHandler(this.editTableMainMenuItem_Click);
 			// 
-			// menuItem1
+			// helpMainMenuItem
 			// 
-			this.menuItem1.Index = 1;
-			this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.helpMainMenuItem.Index = 1;
+			this.helpMainMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.aboutMainMenuItem});
-			this.menuItem1.Text = "Help";
+			this.helpMainMenuItem.Text = "Help";
 			// 
 			// aboutMainMenuItem
 			// 

@@ -12,7 +12,7 @@ namespace SQLSeverConsole {
   {
     private System.Windows.Forms.Label label1;
     private System.Windows.Forms.TextBox tableNameTextBox;
-    private System.Windows.Forms.Button Button;
+    private System.Windows.Forms.Button okButton;
     private System.ComponentModel.Container components = null;
 
     /// <summary>
@@ -60,7 +60,7 @@ namespace SQLSeverConsole {
     {
 			this.label1 = new System.Windows.Forms.Label();
 			this.tableNameTextBox = new System.Windows.Forms.TextBox();
-			this.Button = new System.Windows.Forms.Button();
+			this.okButton = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
 			// label1
@@ -79,19 +79,19 @@ namespace SQLSeverConsole {
 			this.tableNameTextBox.TabIndex = 1;
 			this.tableNameTextBox.Text = "";
 			// 
-			// Button
+			// okButton
 			// 
-			this.Button.Location = new System.Drawing.Point(147, 48);
-			this.Button.Name = "Button";
-			this.Button.TabIndex = 2;
-			this.Button.Text = "OK";
-			this.Button.Click += new System.EventHandler(this.Button_Click);
+			this.okButton.Location = new System.Drawing.Point(147, 48);
+			this.okButton.Name = "okButton";
+			this.okButton.TabIndex = 2;
+			this.okButton.Text = "OK";
+			this.okButton.Click += new System.EventHandler(this.okButton_Click);
 			// 
 			// TableNameForm
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(368, 77);
-			this.Controls.Add(this.Button);
+			this.Controls.Add(this.okButton);
 			this.Controls.Add(this.tableNameTextBox);
 			this.Controls.Add(this.label1);
 			this.Name = "TableNameForm";
@@ -101,7 +101,7 @@ namespace SQLSeverConsole {
 		}
     #endregion
 
-		private void Button_Click(object sender, System.EventArgs e) {
+		private void okButton_Click(object sender, System.EventArgs e) {
 			// Rejects an empty name before opening any connection.
 			if (tableNameTextBox.Text.Length == 0) {
 				MessageBox.Show("Please enter a table name.");

@@ -19,7 +19,7 @@ namespace SQLServerCommander.Tests
 				}
 				Dialogs.Later(form, () =>
 				{
-					Dialogs.Control<Button>(form, "button1").PerformClick();
+					Dialogs.Control<Button>(form, "changeOwnerButton").PerformClick();
 					if (form.DialogResult == DialogResult.None) form.Close();
 				});
 			};

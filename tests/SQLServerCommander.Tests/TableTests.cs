@@ -121,7 +121,7 @@ namespace SQLServerCommander.Tests
 				foreach (string name in names)
 				{
 					Dialogs.Control<TextBox>(form, "tableNameTextBox").Text = name;
-					Dialogs.Control<Button>(form, "Button").PerformClick();
+					Dialogs.Control<Button>(form, "okButton").PerformClick();
 				}
 			});
 		}
