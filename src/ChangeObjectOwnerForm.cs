@@ -202,9 +202,7 @@ namespace SQLSeverConsole
           (sqlServer.SSPI ? "Integrated Security=SSPI;" : "User Id=" + sqlServer.Login + ";Password=" + sqlServer.Password) +
           ";Initial Catalog=" + database.Name + ";");
         scon.Open();
-        SqlCommand scom;
-
-        scom = new SqlCommand("sp_changeobjectowner", scon);
+        SqlCommand scom = new SqlCommand("sp_changeobjectowner", scon);
         scom.CommandType = CommandType.StoredProcedure;
         scom.Parameters.AddWithValue("@objname", objectName);
         scom.Parameters.AddWithValue("@newowner", newOwnerName);

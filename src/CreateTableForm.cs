@@ -77,7 +77,7 @@ namespace SQLSeverConsole
 
 				if(tbl.ColumnsArrayList.Count > 0)
 				{
-					propertyGrid.SelectedObject = (Column)tbl.ColumnsArrayList[0];
+					propertyGrid.SelectedObject = tbl.ColumnsArrayList[0];
 					currentColumn = 0;
 				}
 			}

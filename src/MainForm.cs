@@ -93,7 +93,7 @@ namespace SQLSeverConsole
 					SQLServer sqlServer = new SQLServer();
 					sqlServer.Name = subKey;
 					RegistryKey subKeyRegistry = SQLServerCommanderKey.OpenSubKey(subKey);
-					sqlServer.SSPI = subKeyRegistry.GetValue("SSPI", "").ToString() == "True" ? true : false;
+					sqlServer.SSPI = subKeyRegistry.GetValue("SSPI", "").ToString() == "True";
 					if (!sqlServer.SSPI)
 					{
 						sqlServer.Login = subKeyRegistry.GetValue("Login", "").ToString();
@@ -106,7 +106,7 @@ namespace SQLSeverConsole
 						SQLServer sqlServer2 = new SQLServer();
 						sqlServer2.Name = subKey + "\\" + subKey2;
 						RegistryKey subKeyRegistry2 = subKeyRegistry.OpenSubKey(subKey2);
-						sqlServer2.SSPI = subKeyRegistry2.GetValue("SSPI", "").ToString() == "True" ? true : false;
+						sqlServer2.SSPI = subKeyRegistry2.GetValue("SSPI", "").ToString() == "True";
 						if (!sqlServer2.SSPI)
 						{
 							sqlServer2.Login = subKeyRegistry2.GetValue("Login", "").ToString();
@@ -835,7 +835,7 @@ namespace SQLSeverConsole
 					DataRow dataRow;
 					dataRow = dt.NewRow();
 					dataRow["Name"] = c.Name;
-					dataRow["Type"] = c.Type + (c.Length.Length > 0 ? "[" + c.Length.ToString() + "]" : "");
+					dataRow["Type"] = c.Type + (c.Length.Length > 0 ? "[" + c.Length + "]" : "");
 					dt.Rows.Add(dataRow);
 				}
 				mainDataGrid1.DataSource = dt;
@@ -1132,20 +1132,7 @@ namespace SQLSeverConsole
 			{
 				PlayTheSound(0);
 				server.DatabasesArrayList.Clear();
-				SqlConnection conn = null;
-				string leftAuthString = "Data Source=";
-				string leftInitializeString = server.Name;
-				string middleString = ";";
-				string rightString = "";
-				if (!server.SSPI)
-				{
-					rightString = "User Id=" + server.Login + ";Password=" + server.Password + ";Initial Catalog=master;";
-				}
-				else
-				{
-					rightString = "Integrated Security=SSPI;";
-				}
-				conn = new SqlConnection(leftAuthString + leftInitializeString + middleString + rightString);				
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password + ";Initial Catalog=master;"));
 				conn.Open();
 				string sql = "select name, crdate from sysdatabases order by name";
 				SqlCommand command = new SqlCommand(sql, conn);
@@ -1211,8 +1198,7 @@ namespace SQLSeverConsole
 				database.UsersArrayList.Clear();
 				database.UserTablesArrayList.Clear();
 				database.ViewsArrayList.Clear();
-				SqlConnection conn = null;
-				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
 				SqlCommand getUserTablesCommand = new SqlCommand("select name, user_name(uid) username, crdate from sysobjects where type = 'U' order by name", conn);
 				SqlDataReader getUserTablesReader = getUserTablesCommand.ExecuteReader();
@@ -1538,8 +1524,7 @@ namespace SQLSeverConsole
 				table.IndexesArrayList.Clear();
 				table.TriggersArrayList.Clear();
 				table.Permissions.Clear();
-				SqlConnection conn = null;
-				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
 				SqlCommand getColumnsCommand = new SqlCommand("select sc.name, (select top 1 st.name from systypes st where sc.xtype = st.xtype) datatype, sc.length, sc.id, sc.colid from syscolumns sc where sc.id = (select id from sysobjects so where so.name=@name) order by sc.name", conn);
 				getColumnsCommand.Parameters.AddWithValue("@name", table.Name);
@@ -1946,8 +1931,7 @@ namespace SQLSeverConsole
 			{
 				PlayTheSound(0);
 				v.ColumnsArrayList.Clear();
-				SqlConnection conn = null;
-				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
 				SqlCommand getColumnsCommand = new SqlCommand("select distinct sc.name, (select top 1 st.name from systypes st where sc.xtype = st.xtype) datatype, sc.length, sc.id, sc.colid from syscolumns sc where sc.id = (select id from sysobjects so where so.name=@name) order by sc.name", conn);
 				getColumnsCommand.Parameters.AddWithValue("@name", v.Name);
@@ -1990,8 +1974,7 @@ namespace SQLSeverConsole
 			{
 				PlayTheSound(0);
 				c.ConstraintsArrayList.Clear();
-				SqlConnection conn = null;
-				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
 				SqlCommand getForeignKeysCommand = new SqlCommand("select object_name(sfks.rkeyid) reftable, (select name from syscolumns where id=sfks.rkeyid and colid=sfks.rkey) refcolumn from sysforeignkeys sfks where fkeyid=" + c.TableID + " and fkey=" + c.ColumnID, conn);
 				SqlDataReader getForeignKeysReader = getForeignKeysCommand.ExecuteReader();
@@ -2112,8 +2095,7 @@ namespace SQLSeverConsole
 				PlayTheSound(0);
 				SQLServer server = sp.SQLServer;
 				Database database = sp.Database;
-				SqlConnection conn = null;
-				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
 				SqlCommand getSPCodeCommand = new SqlCommand("select sc.text from sysobjects so inner join syscomments sc on so.id = sc.id where so.name=@name order by sc.colid", conn);
 				getSPCodeCommand.Parameters.AddWithValue("@name", sp.Name);
@@ -2132,8 +2114,7 @@ namespace SQLSeverConsole
 				r.UsersArrayList.Clear();
 				SQLServer server = r.SQLServer;
 				Database database = r.Database;
-				SqlConnection conn = null;
-				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
 				SqlCommand getRoleMembersCommand = new SqlCommand("select su.name membername from sysmembers sm inner join sysusers su on su.uid = sm.memberuid where sm.groupuid = (select uid from sysusers where name=@name) order by membername", conn);
 				getRoleMembersCommand.Parameters.AddWithValue("@name", r.Name);
@@ -2168,8 +2149,7 @@ namespace SQLSeverConsole
 				PlayTheSound(0);
 				SQLServer server = t.SQLServer;
 				Database database = t.Database;
-				SqlConnection conn = null;
-				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
 				SqlCommand getTriggerCommand = new SqlCommand("select text from syscomments where id=object_id(@name) order by colid", conn);
 				getTriggerCommand.Parameters.AddWithValue("@name", t.Name);
@@ -2188,8 +2168,7 @@ namespace SQLSeverConsole
 				u.PermissionsArrayList.Clear();
 				SQLServer server = u.SQLServer;
 				Database database = u.Database;
-				SqlConnection conn = null;
-				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
 				TreeNode permissionRootNode = new TreeNode("Permissions");
 				permissionRootNode.SelectedImageIndex = 23;
@@ -2525,8 +2504,7 @@ namespace SQLSeverConsole
 				PlayTheSound(0);
 				SQLServer server = r.SQLServer;
 				Database database = r.Database;
-				SqlConnection conn = null;
-				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
 				SqlCommand getRuleCommand = new SqlCommand("select text from syscomments where id=object_id(@name) order by colid", conn);
 				getRuleCommand.Parameters.AddWithValue("@name", r.Name);
@@ -2544,8 +2522,7 @@ namespace SQLSeverConsole
 				PlayTheSound(0);
 				SQLServer server = f.SQLServer;
 				Database database = f.Database;
-				SqlConnection conn = null;
-				conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
+				SqlConnection conn = new SqlConnection("Data Source=" + server.Name + ";" + (server.SSPI ? "Integrated Security=SSPI;" : "User Id=" + server.Login + ";Password=" + server.Password) + ";Initial Catalog=" + database.Name + ";");
 				conn.Open();
 				SqlCommand getFunctionCommand = new SqlCommand("select text from syscomments where id=(select id from sysobjects where name=@name) order by colid", conn);
 				getFunctionCommand.Parameters.AddWithValue("@name", f.Name);
