@@ -630,26 +630,26 @@ namespace SQLSeverConsole
 			}
 		}
 
-		private int LongestField(DataGrid dataGrid1, DataTable dt, string ColumnName)
+		private int LongestField(DataGrid dataGrid, DataTable dt, string ColumnName)
 		{
-			int numDisplayed = 0;
+			int maxWidth = 0;
 			int numRows = dt.Rows.Count;
 			string dispString = "";
 			int textWidth = 0;
-			Graphics g = dataGrid1.CreateGraphics();
-			numDisplayed = Convert.ToInt32(Math.Ceiling(g.MeasureString(ColumnName, dataGrid1.Font).Width));
-			int charSize = Convert.ToInt32(Math.Ceiling(g.MeasureString(" ", dataGrid1.Font).Width));
+			Graphics g = dataGrid.CreateGraphics();
+			maxWidth = Convert.ToInt32(Math.Ceiling(g.MeasureString(ColumnName, dataGrid.Font).Width));
+			int charSize = Convert.ToInt32(Math.Ceiling(g.MeasureString(" ", dataGrid.Font).Width));
 			for (int j = 0; j < numRows; j++)
 			{
 				dispString = dt.Rows[j][ColumnName].ToString();
-				textWidth = Convert.ToInt32(Math.Ceiling(g.MeasureString(dispString, dataGrid1.Font).Width));
-				if (textWidth > numDisplayed)
+				textWidth = Convert.ToInt32(Math.Ceiling(g.MeasureString(dispString, dataGrid.Font).Width));
+				if (textWidth > maxWidth)
 				{
-					numDisplayed = textWidth;				
+					maxWidth = textWidth;				
 				}
 			}
 			g.Dispose();
-			return numDisplayed + charSize;
+			return maxWidth + charSize;
 		}
 
 		private void DrawGrid()
