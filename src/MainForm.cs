@@ -1121,6 +1121,7 @@ namespace SQLSeverConsole
 			}
 			catch (Exception exc)
 			{
+				ToggleMenuVisibility();
 				MessageBox.Show(exc.Message);
 			}
 		}

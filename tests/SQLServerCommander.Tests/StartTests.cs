@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace SQLServerCommander.Tests
@@ -40,6 +41,7 @@ namespace SQLServerCommander.Tests
 				var texts = Dialogs.Answer(() => session.Select(session.ServerName), Dialogs.Ok);
 				Assert.StartsWith("Login failed for user 'tester'.", texts[0]);
 				Assert.Empty(Session.Names(session.Tree.SelectedNode));
+				Assert.True(session.Get<MenuItem>("editSQLServerPropertiesMainMenuItem").Visible);
 			}
 		}
 	}
